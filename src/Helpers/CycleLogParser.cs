@@ -107,17 +107,17 @@ namespace ObdaVel.Helpers
                         float angleLowLimit = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(102, 4), 0));
                         float controlPoint = ConvertTorqueValue(BitConverter.ToSingle(Sublists[i].SubArray(106, 4), 0), torqueUnits);
                         float finalSlope = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(110, 4), 0));
-                        float torqueAtSeat = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(114, 4), 0));
+                        float torqueAtSeat = ConvertTorqueValue(BitConverter.ToSingle(Sublists[i].SubArray(114, 4), 0), torqueUnits);
                         float angleAtSeat = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(118, 4), 0));
-                        float minDragTorque = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(122, 4), 0));
+                        float minDragTorque = ConvertTorqueValue(BitConverter.ToSingle(Sublists[i].SubArray(122, 4), 0), torqueUnits);
                         float peakSlope = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(126, 4), 0));
-                        float peakTorque = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(130, 4), 0));
-                        float averageDragTorque = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(134, 4), 0));
+                        float peakTorque = ConvertTorqueValue(BitConverter.ToSingle(Sublists[i].SubArray(130, 4), 0), torqueUnits);
+                        float averageDragTorque = ConvertTorqueValue(BitConverter.ToSingle(Sublists[i].SubArray(134, 4), 0), torqueUnits);
                         string barcode = GetBoolCorrespondingValue(BitConverter.ToBoolean(Sublists[i].SubArray(138, 1), 0));
                         float totalGangCount = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(139, 4), 0));
                         float currentGangCount = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(143, 4), 0));
                         float shutdownCode = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(147, 4), 0));
-                        float pwmSpeedCommand = ConvertTorqueValue(BitConverter.ToSingle(Sublists[i].SubArray(151, 4), 0), torqueUnits);
+                        float pwmSpeedCommand = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(151, 4), 0));
                         float downShiftSpeed = RoundtoNearestValue(BitConverter.ToSingle(Sublists[i].SubArray(155, 4), 0));
                         float dualSlopeALowLimit = ConvertTorqueValue(BitConverter.ToSingle(Sublists[i].SubArray(163, 4), 0), torqueUnits);
                         float gradientLowLimit = ConvertTorqueValue(BitConverter.ToSingle(Sublists[i].SubArray(179, 4), 0), torqueUnits);
@@ -129,24 +129,24 @@ namespace ObdaVel.Helpers
                         string unit = GetTorqueUnits(torqueUnits);
                         uint generalStepFlags = BitConverter.ToUInt32(Sublists[i].SubArray(232, 4), 0);
 
-                        // Each mask is applied to the same whole flag word. The masks with 1 all
-                        // give the same low bit, and 255 gives the lowest byte.
+                        // The lowest byte of the flag word is the fault code, and each flag after it
+                        // is one bit, from bit 8 up in the order below.
                         uint unusualFault = generalStepFlags & 255;
-                        uint motorTorqueConstTest = generalStepFlags & 1;
-                        uint freeSpeedTestPass = generalStepFlags & 1;
-                        uint angleLowPass = generalStepFlags & 1;
-                        uint angleHighPass = generalStepFlags & 1;
-                        uint torqueLowPass = generalStepFlags & 1;
-                        uint torqueHighPass = generalStepFlags & 1;
-                        uint cyclePassFail = generalStepFlags & 1;
-                        uint tareCompensation = generalStepFlags & 1;
-                        uint dualSlopeBHighPass = generalStepFlags & 1;
-                        uint dualSlopeBLowPass = generalStepFlags & 1;
-                        uint dualSlopeAHighPass = generalStepFlags & 1;
-                        uint dualSlopeALowPass = generalStepFlags & 1;
-                        uint gradientHighPass = generalStepFlags & 1;
-                        uint gradientLowPass = generalStepFlags & 1;
-                        uint gradientHighLimitPass = generalStepFlags & 1;
+                        uint motorTorqueConstTest = (generalStepFlags >> 8) & 1;
+                        uint freeSpeedTestPass = (generalStepFlags >> 9) & 1;
+                        uint angleLowPass = (generalStepFlags >> 10) & 1;
+                        uint angleHighPass = (generalStepFlags >> 11) & 1;
+                        uint torqueLowPass = (generalStepFlags >> 12) & 1;
+                        uint torqueHighPass = (generalStepFlags >> 13) & 1;
+                        uint cyclePassFail = (generalStepFlags >> 14) & 1;
+                        uint tareCompensation = (generalStepFlags >> 15) & 1;
+                        uint dualSlopeBHighPass = (generalStepFlags >> 16) & 1;
+                        uint dualSlopeBLowPass = (generalStepFlags >> 17) & 1;
+                        uint dualSlopeAHighPass = (generalStepFlags >> 18) & 1;
+                        uint dualSlopeALowPass = (generalStepFlags >> 19) & 1;
+                        uint gradientHighPass = (generalStepFlags >> 20) & 1;
+                        uint gradientLowPass = (generalStepFlags >> 21) & 1;
+                        uint gradientHighLimitPass = (generalStepFlags >> 22) & 1;
 
                         string lastStep = GetBoolCorrespondingValue(BitConverter.ToBoolean(Sublists[i].SubArray(236, 1), 0));
                         // No NUL trimming is done here, so any padding in these 11 bytes goes into
@@ -157,7 +157,7 @@ namespace ObdaVel.Helpers
                         // inside a decoded string would shift the columns after it. The order here
                         // decides the file layout, and the header does not follow the same order
                         // or count.
-                        wr.WriteLine((i + 1) + "," + powerheadNumber + "," + configNumber +
+                        wr.WriteLine((i + 1) + "," + powerheadNumber + "," + PowerheadCycleNumber +
                             "," + configNumber + "," + stepNumber[0] + "," + stepType + "," + gradientLowLimitPass + "," + timeStampResult +
                             "," + cycleResult + "," + measuredTorque + "," + torqueResult + "," + measuredAngle +
                             "," + angleResult + "," + cycleTime + "," + totalGangTime + "," + strategy +

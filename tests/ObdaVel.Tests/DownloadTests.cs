@@ -71,6 +71,22 @@ namespace ObdaVel.Tests
         }
 
         [Fact]
+        public void CycleNumberSeatAndPeakTorquesAndEachStepFlagKeepTheirOwnValues()
+        {
+            byte[] record = Record(42, 10f, 1, 1, true, "SN123");
+            BitConverter.GetBytes(7).CopyTo(record, 48);
+            BitConverter.GetBytes(10f).CopyTo(record, 114);
+            BitConverter.GetBytes(20f).CopyTo(record, 130);
+            // Fault code 5, MotorTorqueConstTest (bit 8) and CyclePassFail (bit 14).
+            BitConverter.GetBytes(5u | 1u << 8 | 1u << 14).CopyTo(record, 232);
+            string[] line = WriteCsv(record)[1];
+
+            Assert.Equal(new[] { "42", "7", "7.38", "14.75" }, new[] { line[2], line[3], line[48], line[52] });
+            // UnusualFault, AngleLowPass, CyclePassFail, MotorTorqueConstTest, FreeSpeedTestPass.
+            Assert.Equal(new[] { "5", "0", "1", "1", "0" }, new[] { line[31], line[33], line[37], line[58], line[59] });
+        }
+
+        [Fact]
         public void UnknownTorqueUnitGivesZeroTorqueAndNoUnit()
         {
             string[] line = WriteCsv(Record(5, 10f, 9, 1, true, "SN123"))[1];
