@@ -177,13 +177,13 @@ namespace ObdaVel
                 try
                 {
                     XElement xElement = XElement.Load(Constants.PrivibexResourceFile);
-                    // The new host text must not already exist in the file. Renaming onto another
-                    // entry's host is refused as a duplicate, as is saving an unchanged host.
-                    bool update = xElement.Elements(Constants.Resource).Where(hosts => (string)hosts.Element(Constants.Host) == (host.Text)).Select(hosts => hosts.Element(Constants.Host).Value.Any()).FirstOrDefault();
+                    // The new host text must not already exist in the file, except as the selected
+                    // entry's own host. Renaming onto another entry's host is refused as a duplicate.
+                    bool update = xElement.Elements(Constants.Resource).Where(hosts => (string)hosts.Element(Constants.Host) == (host.Text) && (string)hosts.Element(Constants.Host) != this.HostName).Select(hosts => hosts.Element(Constants.Host).Value.Any()).FirstOrDefault();
                     if (!update)
                     {
                         XDocument document = XDocument.Load(Constants.PrivibexResourceFile);
-                        if (document.Descendants("TaskList").DescendantsAndSelf("Resource").ToList().Count > 0)
+                        if (document.Descendants("TaskList").DescendantsAndSelf("Resource").Any(datatoUpdate => datatoUpdate.Element("Host").Value == this.HostName))
                         {
                             // The target entry is the one last selected in the tree (HostName),
                             // not the text now in the host box. This lets the host itself be
@@ -193,8 +193,6 @@ namespace ObdaVel
                                 el.Element("Host").SetValue(host.Text);
                                 el.Element("DownloadLocation").SetValue(downloadLocation.Content.ToString());
                             }
-                            // The file is saved and success is reported even when no Resource
-                            // matched HostName.
                             document.Save(Constants.PrivibexResourceFile);
                             MessageBox.Show(ResourceManager.GetString("Update_Success_msg"), ResourceManager.GetString("Update_Success"), MessageBoxButton.OK, MessageBoxImage.Information);
                             LoadPrivibexConfigurationFile();
