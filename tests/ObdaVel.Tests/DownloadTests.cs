@@ -74,7 +74,7 @@ namespace ObdaVel.Tests
         public void CycleNumberSeatAndPeakTorquesAndEachStepFlagKeepTheirOwnValues()
         {
             byte[] record = Record(42, 10f, 1, 1, true, "SN123");
-            BitConverter.GetBytes(7).CopyTo(record, 48);
+            BitConverter.GetBytes((ushort)7).CopyTo(record, 48);
             BitConverter.GetBytes(10f).CopyTo(record, 114);
             BitConverter.GetBytes(20f).CopyTo(record, 130);
             // Fault code 5, MotorTorqueConstTest (bit 8) and CyclePassFail (bit 14).
