@@ -264,21 +264,21 @@ namespace ObdaVel.Helpers
 
         private static string GetUForMTorCPFValues(uint value)
         {
-            return value == 0 ? "Fail" : "Pass";
+            return value == 0 ? Constants.Fail : Constants.Pass;
         }
         private static string GetCorrespondingValue(uint value)
         {
-            return value == 0 ? "Off" : "On";
+            return value == 0 ? Constants.Off : Constants.On;
         }
 
         private static string GetBoolCorrespondingValue(bool value)
         {
-            return value ? "Yes" : "No";
+            return value ? Constants.Yes : Constants.No;
         }
 
         private static string GetCycleResult(bool value)
         {
-            return value ? "Pass" : "Fail";
+            return value ? Constants.Pass : Constants.Fail;
         }
 
         /// <summary>
@@ -291,19 +291,19 @@ namespace ObdaVel.Helpers
             {
                 // Nm
                 case 0:
-                    return "Nm";
+                    return Constants.NM;
                 // Ft-lb
                 case 1:
-                    return "Ft-lbs";
+                    return Constants.FT;
                 // in-lb
                 case 2:
-                    return "In-lbs";
+                    return Constants.IN;
                 // Kgm
                 case 3:
-                    return "Kg-m";
+                    return Constants.KG;
                 //Kgcm
                 case 4:
-                    return "Kg-cm";
+                    return Constants.KGCM;
                 default:
                     return string.Empty;
             }
@@ -329,7 +329,7 @@ namespace ObdaVel.Helpers
 
         private static string GetDualSlopeLimitValues(float value)
         {
-            return value == 0.0 ? "Invalid" : value.ToString();
+            return value == 0.0 ? Constants.Invalid : value.ToString();
         }
 
         #endregion

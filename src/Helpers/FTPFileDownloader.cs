@@ -42,8 +42,8 @@ namespace ObdaVel.Helpers
                 }
                 // The output name is fixed, and the path is built with a backslash, so
                 // downloadLocation should not already end in one.
-                if (CycleLogParser.CreateCycleLogCSVFile(downloadLocation + @"\QE_QM_EOR_cyclelog.csv", buffer))
-                    return "Success";
+                if (CycleLogParser.CreateCycleLogCSVFile(downloadLocation + Constants.CycleLog, buffer))
+                    return Constants.Success;
                 else
                     return "File Download Failed";
             }
