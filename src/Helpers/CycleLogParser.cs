@@ -215,7 +215,7 @@ namespace ObdaVel.Helpers
             {
                 // Nm
                 case 0:
-                    return RoundtoNearestValue((float)(value));
+                    return RoundtoNearestValue(value);
                 // Ft-lb
                 case 1:
                     return RoundtoNearestValue((float)(value * 0.73756));
@@ -224,10 +224,10 @@ namespace ObdaVel.Helpers
                     return RoundtoNearestValue((float)(value * 8.850745767380));
                 // Kgm
                 case 3:
-                    return (RoundtoNearestValue((float)(value * 0.1019716210)));
+                    return RoundtoNearestValue((float)(value * 0.1019716210));
                 //Kgcm
                 case 4:
-                    return (RoundtoNearestValue((float)(value * 10.19716212980)));
+                    return RoundtoNearestValue((float)(value * 10.19716212980));
                 default:
                     return 0;
             }
