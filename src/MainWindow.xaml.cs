@@ -140,11 +140,9 @@ namespace ObdaVel
                 // the shared file.
                 document.XmlResolver = null;
                 document.Load(Constants.PrivibexResourceFile);
-                // These element names are literal and must stay equal to Constants.TaskList,
-                // Resource and Host.
-                foreach (XmlNode node in document.SelectNodes("/TaskList/Resource"))
+                foreach (XmlNode node in document.SelectNodes("/" + Constants.TaskList + "/" + Constants.Resource))
                 {
-                    string hostname = node["Host"].InnerText;
+                    string hostname = node[Constants.Host].InnerText;
                     TreeviewSource.Add(hostname);
                 }
                 treeView.ItemsSource = TreeviewSource;
@@ -183,15 +181,15 @@ namespace ObdaVel
                     if (!update)
                     {
                         XDocument document = XDocument.Load(Constants.PrivibexResourceFile);
-                        if (document.Descendants("TaskList").DescendantsAndSelf("Resource").Any(datatoUpdate => datatoUpdate.Element("Host").Value == this.HostName))
+                        if (document.Descendants(Constants.TaskList).DescendantsAndSelf(Constants.Resource).Any(datatoUpdate => datatoUpdate.Element(Constants.Host).Value == this.HostName))
                         {
                             // The target entry is the one last selected in the tree (HostName),
                             // not the text now in the host box. This lets the host itself be
                             // renamed.
-                            foreach (var el in document.Descendants("TaskList").Descendants("Resource").Where(datatoUpdate => datatoUpdate.Element("Host").Value == this.HostName))
+                            foreach (var el in document.Descendants(Constants.TaskList).Descendants(Constants.Resource).Where(datatoUpdate => datatoUpdate.Element(Constants.Host).Value == this.HostName))
                             {
-                                el.Element("Host").SetValue(host.Text);
-                                el.Element("DownloadLocation").SetValue(downloadLocation.Content.ToString());
+                                el.Element(Constants.Host).SetValue(host.Text);
+                                el.Element(Constants.DownloadLocationXML).SetValue(downloadLocation.Content.ToString());
                             }
                             document.Save(Constants.PrivibexResourceFile);
                             MessageBox.Show(ResourceManager.GetString("Update_Success_msg"), ResourceManager.GetString("Update_Success"), MessageBoxButton.OK, MessageBoxImage.Information);
@@ -283,12 +281,12 @@ namespace ObdaVel
                 // NewValue then throws here, and the empty catch leaves the fields untouched.
                 HostName = e.NewValue.ToString();
                 XDocument doc = XDocument.Load(Constants.PrivibexResourceFile);
-                var taskListObjects = from x in doc.Descendants("TaskList").Descendants("Resource")
-                                      where x.Element("Host").Value == this.HostName
+                var taskListObjects = from x in doc.Descendants(Constants.TaskList).Descendants(Constants.Resource)
+                                      where x.Element(Constants.Host).Value == this.HostName
                                       select new
                                       {
-                                          host = x.Element("Host").Value,
-                                          downloadLocation = x.Element("DownloadLocation").Value
+                                          host = x.Element(Constants.Host).Value,
+                                          downloadLocation = x.Element(Constants.DownloadLocationXML).Value
                                       };
                 // Hosts are kept unique by add and update, so the first match is the only one.
                 var resource = taskListObjects.FirstOrDefault();

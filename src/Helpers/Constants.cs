@@ -9,11 +9,6 @@ namespace ObdaVel.Helpers
         /// cycle-log field names. Renaming a value changes what is read or written on disk.
         /// </summary>
         public const string Ready = "Ready";
-        /// <summary>
-        /// The element names "Host", "TaskList", "Resource" and "DownloadLocation" also appear as
-        /// literals in MainWindow's XPath and LINQ queries. Any change must be made in both places,
-        /// or existing settings files stop loading.
-        /// </summary>
         public const string Host = "Host";
         public const string TaskList = "TaskList";
         public const string Resource = "Resource";
