@@ -98,8 +98,8 @@ namespace ObdaVel
                 // This is true only when a Resource already has exactly this Host text and that
                 // text is non-empty. With no match, FirstOrDefault yields false and the entry is
                 // added.
-                bool removeAll = source.Elements(Constants.Resource).Where(hosts => (string)hosts.Element(Constants.Host) == (host.Text)).Select(hosts => hosts.Element(Constants.Host).Value.Any()).FirstOrDefault();
-                if (!removeAll)
+                bool duplicate = source.Elements(Constants.Resource).Where(hosts => (string)hosts.Element(Constants.Host) == (host.Text)).Select(hosts => hosts.Element(Constants.Host).Value.Any()).FirstOrDefault();
+                if (!duplicate)
                 {
                     source.Add(new XElement(Constants.Resource,
                         new XElement(Constants.Host, host.Text),
@@ -177,8 +177,8 @@ namespace ObdaVel
                     XElement xElement = XElement.Load(Constants.PrivibexResourceFile);
                     // The new host text must not already exist in the file, except as the selected
                     // entry's own host. Renaming onto another entry's host is refused as a duplicate.
-                    bool update = xElement.Elements(Constants.Resource).Where(hosts => (string)hosts.Element(Constants.Host) == (host.Text) && (string)hosts.Element(Constants.Host) != this.HostName).Select(hosts => hosts.Element(Constants.Host).Value.Any()).FirstOrDefault();
-                    if (!update)
+                    bool duplicate = xElement.Elements(Constants.Resource).Where(hosts => (string)hosts.Element(Constants.Host) == (host.Text) && (string)hosts.Element(Constants.Host) != this.HostName).Select(hosts => hosts.Element(Constants.Host).Value.Any()).FirstOrDefault();
+                    if (!duplicate)
                     {
                         XDocument document = XDocument.Load(Constants.PrivibexResourceFile);
                         if (document.Descendants(Constants.TaskList).DescendantsAndSelf(Constants.Resource).Any(datatoUpdate => datatoUpdate.Element(Constants.Host).Value == this.HostName))
