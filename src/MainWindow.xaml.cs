@@ -369,9 +369,7 @@ namespace ObdaVel
             // An empty host is allowed on leaving the box. The full check happens in PerformCheck.
             if (!(string.IsNullOrEmpty(host.Text)))
             {
-                IPAddress ip;
-                var validateIP = IPAddress.TryParse(host.Text, out ip);
-                if (!validateIP)
+                if (!IPAddress.TryParse(host.Text, out _))
                 {
                     MessageBox.Show(ResourceManager.GetString("ValidIP"), ResourceManager.GetString("Alert"), MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     // Focus is sent back to the host box, so the user is held there until the text
